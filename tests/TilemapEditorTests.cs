@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using TilemapEditor;
 using Xunit;
@@ -241,6 +243,59 @@ namespace Tests
 
             map.SetToFullRefresh();
             Assert.Equal(30, map.ToBitmap().GetPixel(4, 4).R);
+        }
+        [Fact]
+        public void RightClickInsideTheSelectionOpensTheMenuWhoseFlipItemFlips()
+        {
+            MouseEditor editor = NewEditor();
+            using (Form form = new Form())
+            {
+                form.Controls.Add(editor);
+                form.Show();
+                editor.SelectTiles(new Rectangle(0, 0, 2, 1));
+                editor.Down(MouseButtons.Right, 1, 0);
+
+                ContextMenuStrip menu = (ContextMenuStrip)typeof(TilemapEditor.TilemapEditor)
+                    .GetField("contextMenuStrip", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+                Assert.True(menu.Visible);
+                menu.Items["flipHorizontallyToolStripMenuItem"].PerformClick();
+                Assert.Equal(new[] { 2, 1 }, new[] { At(editor, 0, 0), At(editor, 1, 0) });
+            }
+        }
+
+        [Fact]
+        public void PlacingAMovedSelectionRaisesTilesSolidPastePerTile()
+        {
+            MouseEditor editor = NewEditor();
+            editor.Down(MouseButtons.Left, 1, 1);
+            editor.Up(MouseButtons.Left, 2, 1);
+            editor.Down(MouseButtons.Left, 1, 1);
+            editor.MoveTo(MouseButtons.Left, 4, 3);
+            editor.Up(MouseButtons.Left, 4, 3);
+            List<TileMoveEventArgs> pastes = new List<TileMoveEventArgs>();
+            editor.TilesSolidPaste += (s, e) => pastes.Add(e);
+
+            editor.DeselectTiles();
+
+            Assert.Equal(2, pastes.Count);
+            Assert.Equal(new[] { 1 + 5 + 24, 1 + 2 + 8, 5, 3 }, new[] { ((NumberTile)pastes[1].BottomTile).Number,
+                ((NumberTile)pastes[1].TopTile).Number, pastes[1].TilePoint.X, pastes[1].TilePoint.Y });
+        }
+
+        [Fact]
+        public void TheRightClickStampRaisesNoTilesSolidPaste()
+        {
+            MouseEditor editor = NewEditor();
+            editor.Down(MouseButtons.Left, 1, 1);
+            editor.Up(MouseButtons.Left, 2, 1);
+            int pastes = 0;
+            editor.TilesSolidPaste += (s, e) => pastes++;
+
+            editor.MoveTo(MouseButtons.None, 6, 4);
+            editor.Down(MouseButtons.Right, 6, 4);
+
+            Assert.Equal(0, pastes);
+            Assert.Equal(new[] { 1 + 1 + 8, 1 + 1 + 8 }, new[] { At(editor, 1, 1), At(editor, 6, 4) });
         }
     }
 }

@@ -64,6 +64,13 @@ namespace TilemapEditor
         private Stack undoSelectionRangeStack = new Stack();
         private bool repeatBackground = true;
         private System.ComponentModel.IContainer components = null;
+        private System.Windows.Forms.ContextMenuStrip contextMenuStrip;
+        private System.Windows.Forms.ToolStripMenuItem deleteToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem cutToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem copyToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem pasteToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem flipHorizontallyToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem flipVerticallyToolStripMenuItem;
 
         /// <summary>
         /// Tells us when the underlying tilemap was updated, and allows us to change
@@ -94,6 +101,13 @@ namespace TilemapEditor
         [Browsable(true)]
         [Description("Called whenever tiles are pasted onto the control, but not \"finalized\".")]
         public event TileFloatPasteEventHandler TilesFloatPaste;
+        /// <summary>
+        /// Called for each tile of a moved or copied selection when it is placed into the
+        /// underlying tilemap, with the tile it lands on.
+        /// </summary>
+        [Browsable(true)]
+        [Description("Called for each tile whenever moved or copied tiles are placed into the map.")]
+        public event TileSolidPasteEventHandler TilesSolidPaste;
         /// <summary>
         /// Called when the control performs an action that can be undone.
         /// </summary>
@@ -179,6 +193,15 @@ namespace TilemapEditor
         {
             if (TilesFloatPaste != null)
                 TilesFloatPaste(this, e);
+        }
+        /// <summary>
+        /// Called for each tile of a moved or copied selection as it is placed.
+        /// </summary>
+        /// <param name="e">The tile underneath, the tile placed and its position.</param>
+        protected virtual void OnTilesSolidPaste(TileMoveEventArgs e)
+        {
+            if (TilesSolidPaste != null)
+                TilesSolidPaste(this, e);
         }
         /// <summary>
         /// Called - if it is connected - when the context menu should be shown.
@@ -414,8 +437,8 @@ namespace TilemapEditor
             // no-op, external events handle pasting
         }
         /// <summary>
-        /// Builds the move details for each selected tile that was moved or copied,
-        /// relative to the underlying tilemap.
+        /// Raises TilesSolidPaste for each selected tile that was moved or copied, with the
+        /// tile underneath it in the underlying tilemap.
         /// </summary>
         private void DoTileMoveAndCopyUpdates()
         {
@@ -433,6 +456,7 @@ namespace TilemapEditor
                     Tile originalTile = baseTilemap.GetAt(originalPosition.X, originalPosition.Y);
                     Tile movedTile = selectedTilemap.GetAt(x, y);
                     TileMoveEventArgs newEvent = new TileMoveEventArgs(originalTile, movedTile, originalPosition);
+                    OnTilesSolidPaste(newEvent);
                 }
             }
         }
@@ -447,6 +471,8 @@ namespace TilemapEditor
             {
                 return;
             }
+            // Reported before the paste, while the base map still holds the tiles underneath.
+            DoTileMoveAndCopyUpdates();
             // When clearSelection is false, the tiles are written into the base map but also kept
             // floating, which lets one selection stamp several copies.
             selectedTilemap.PasteTo(baseTilemap, p.X, p.Y);
@@ -979,6 +1005,7 @@ namespace TilemapEditor
                     if (selectedAndClickedInSelectedTiles)
                     {
                         OnSelectedTilesContextMenuShow(new EventArgs());
+                        contextMenuStrip.Show(this, e.Location);
                     }
                     else if ((currentMouseTilePoint.X < TileCountX) && (currentMouseTilePoint.Y < TileCountY))
                     {
@@ -1456,7 +1483,70 @@ namespace TilemapEditor
         /// </summary>
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
+            this.contextMenuStrip = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.deleteToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.cutToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.copyToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.pasteToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.flipHorizontallyToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.flipVerticallyToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.contextMenuStrip.SuspendLayout();
             this.SuspendLayout();
+            // 
+            // contextMenuStrip
+            // 
+            this.contextMenuStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.deleteToolStripMenuItem,
+            this.cutToolStripMenuItem,
+            this.copyToolStripMenuItem,
+            this.pasteToolStripMenuItem,
+            this.flipHorizontallyToolStripMenuItem,
+            this.flipVerticallyToolStripMenuItem});
+            this.contextMenuStrip.Name = "contextMenuStrip";
+            this.contextMenuStrip.Size = new System.Drawing.Size(171, 136);
+            // 
+            // deleteToolStripMenuItem
+            // 
+            this.deleteToolStripMenuItem.Name = "deleteToolStripMenuItem";
+            this.deleteToolStripMenuItem.Size = new System.Drawing.Size(170, 22);
+            this.deleteToolStripMenuItem.Text = "Delete";
+            this.deleteToolStripMenuItem.Click += new System.EventHandler(this.deleteToolStripMenuItem_Click);
+            // 
+            // cutToolStripMenuItem
+            // 
+            this.cutToolStripMenuItem.Name = "cutToolStripMenuItem";
+            this.cutToolStripMenuItem.Size = new System.Drawing.Size(170, 22);
+            this.cutToolStripMenuItem.Text = "Cut";
+            this.cutToolStripMenuItem.Click += new System.EventHandler(this.cutToolStripMenuItem_Click);
+            // 
+            // copyToolStripMenuItem
+            // 
+            this.copyToolStripMenuItem.Name = "copyToolStripMenuItem";
+            this.copyToolStripMenuItem.Size = new System.Drawing.Size(170, 22);
+            this.copyToolStripMenuItem.Text = "Copy";
+            this.copyToolStripMenuItem.Click += new System.EventHandler(this.copyToolStripMenuItem_Click);
+            // 
+            // pasteToolStripMenuItem
+            // 
+            this.pasteToolStripMenuItem.Name = "pasteToolStripMenuItem";
+            this.pasteToolStripMenuItem.Size = new System.Drawing.Size(170, 22);
+            this.pasteToolStripMenuItem.Text = "Paste";
+            this.pasteToolStripMenuItem.Click += new System.EventHandler(this.pasteToolStripMenuItem_Click);
+            // 
+            // flipHorizontallyToolStripMenuItem
+            // 
+            this.flipHorizontallyToolStripMenuItem.Name = "flipHorizontallyToolStripMenuItem";
+            this.flipHorizontallyToolStripMenuItem.Size = new System.Drawing.Size(170, 22);
+            this.flipHorizontallyToolStripMenuItem.Text = "Flip Horizontally";
+            this.flipHorizontallyToolStripMenuItem.Click += new System.EventHandler(this.flipHorizontallyToolStripMenuItem_Click);
+            // 
+            // flipVerticallyToolStripMenuItem
+            // 
+            this.flipVerticallyToolStripMenuItem.Name = "flipVerticallyToolStripMenuItem";
+            this.flipVerticallyToolStripMenuItem.Size = new System.Drawing.Size(170, 22);
+            this.flipVerticallyToolStripMenuItem.Text = "Flip Vertically";
+            this.flipVerticallyToolStripMenuItem.Click += new System.EventHandler(this.flipVerticallyToolStripMenuItem_Click);
             // 
             // TilemapEditor
             // 
@@ -1469,6 +1559,7 @@ namespace TilemapEditor
             this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.TilemapEditor_MouseUp);
             this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.TilemapEditor_MouseMove);
             this.MouseLeave += new System.EventHandler(this.TilemapEditor_MouseLeave);
+            this.contextMenuStrip.ResumeLayout(false);
             this.ResumeLayout(false);
 
         }
