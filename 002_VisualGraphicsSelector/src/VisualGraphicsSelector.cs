@@ -241,9 +241,7 @@ namespace VisualGraphicsSelector
 
 			foreach (XmlNode childNode in childNodes)
 			{
-				// Every child node of files is added, and only file elements are filled in. Any
-				// other node, such as a comment, adds an entry at slot 0 that the constructor then
-				// copies into slot 0.
+				// Only file elements are entries; any other node, such as a comment, is skipped.
 				GraphicsFileInfo gfx = new GraphicsFileInfo();
 
 				if (childNode.Name == "file")
@@ -271,12 +269,12 @@ namespace VisualGraphicsSelector
 						if (childChildNode.Name == "slot")
 							gfx.SetSlotsFromString(childChildNode.InnerText);
 					}
+
+					// Set explicitly so that an entry with no child elements still counts as used.
+					gfx.Unused = false;
+
+					outputList.Add(gfx);
 				}
-
-				// Set explicitly so that an entry with no child elements still counts as used.
-				gfx.Unused = false;
-
-				outputList.Add(gfx);
 			}
 
 			return outputList;
@@ -550,9 +548,7 @@ namespace VisualGraphicsSelector
 			xmlString += "\t<file index=\"" + SecurityElement.Escape(number.ToString("X")) + "\">\n";
 			xmlString += "\t\t<name>" + SecurityElement.Escape(name) + "</name>\n";
 			xmlString += "\t\t<uses>" + SecurityElement.Escape(uses) + "</uses>\n";
-			// bpp is written as decimal but read back as hex, so values of 10 or more change on a
-			// round trip.
-			xmlString += "\t\t<bpp>" + SecurityElement.Escape(bpp.ToString()) + "</bpp>\n";
+			xmlString += "\t\t<bpp>" + SecurityElement.Escape(bpp.ToString("X")) + "</bpp>\n";
 			if (fg1) xmlString += "\t\t<slot>FG1</slot>\n";
 			if (fg2) xmlString += "\t\t<slot>FG2</slot>\n";
 			if (bg1) xmlString += "\t\t<slot>BG1</slot>\n";
