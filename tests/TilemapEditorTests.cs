@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using TilemapEditor;
 using Xunit;
@@ -15,15 +16,17 @@ namespace Tests
     public class NumberTile : Tile
     {
         public int Number;
+        private int size;
 
-        public NumberTile(int number)
+        public NumberTile(int number, int size = 8)
         {
             Number = number;
+            this.size = size;
         }
 
         public override Bitmap GenerateBitmap()
         {
-            Bitmap b = new Bitmap(8, 8);
+            Bitmap b = new Bitmap(size, size);
             using (Graphics g = Graphics.FromImage(b))
             {
                 g.Clear(Color.FromArgb(Number, Number, Number));
@@ -40,6 +43,7 @@ namespace Tests
         public void Down(MouseButtons button, int x, int y) { OnMouseDown(At(button, x, y)); }
         public void MoveTo(MouseButtons button, int x, int y) { OnMouseMove(At(button, x, y)); }
         public void Up(MouseButtons button, int x, int y) { OnMouseUp(At(button, x, y)); }
+        public void PaintTo(Graphics g) { OnPaint(new PaintEventArgs(g, ClientRectangle)); }
 
         private MouseEventArgs At(MouseButtons button, int x, int y)
         {
@@ -244,6 +248,29 @@ namespace Tests
             map.SetToFullRefresh();
             Assert.Equal(30, map.ToBitmap().GetPixel(4, 4).R);
         }
+        [Fact]
+        public void PaintingEndsForAnEmptyMapAndLeavesOnlyTheSelectionOutOfTheBaseMap()
+        {
+            MouseEditor empty = new MouseEditor();
+            // Not disposed, as a paint that never ends would go on using it.
+            Graphics emptyGraphics = Graphics.FromImage(new Bitmap(64, 64));
+            Assert.True(Task.Run(() => empty.PaintTo(emptyGraphics)).Wait(5000));
+
+            using (Bitmap b = new Bitmap(64, 64))
+            using (Graphics g = Graphics.FromImage(b))
+            {
+                MouseEditor editor = new MouseEditor();
+                editor.TilePixelSize = 16;
+                editor.ResizeTilemap(3, 3);
+                for (int y = 0; y < 3; y++)
+                    for (int x = 0; x < 3; x++)
+                        editor.SetTileAt(x, y, new NumberTile(10 * (1 + x + 3 * y), 16));
+                editor.SelectTiles(new Rectangle(1, 1, 1, 1));
+                editor.PaintTo(g);
+                Assert.Equal(new[] { 10, 50 }, new int[] { b.GetPixel(12, 12).R, b.GetPixel(20, 20).R });
+            }
+        }
+
         [Fact]
         public void RightClickInsideTheSelectionOpensTheMenuWhoseFlipItemFlips()
         {

@@ -200,7 +200,10 @@ namespace TilemapEditor
                         g.SetClip(new Rectangle(cell, new Size(tilePixelSize, tilePixelSize)));
                         g.Clear(Color.Transparent);
                         if (rows[y][x] != null)
-                            g.DrawImageUnscaled(rows[y][x].GenerateBitmap(), cell);
+                        {
+                            using (Bitmap tileBitmap = rows[y][x].GenerateBitmap())
+                                g.DrawImageUnscaled(tileBitmap, cell);
+                        }
                     }
                 }
             }

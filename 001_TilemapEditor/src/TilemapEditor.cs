@@ -749,10 +749,10 @@ namespace TilemapEditor
 
             Point p;
             RectangleF displayedSelectedTileRange = (RectangleF)selectedTileRange;
-            displayedSelectedTileRange.X *= 8;
-            displayedSelectedTileRange.Y *= 8;
-            displayedSelectedTileRange.Width *= 8;
-            displayedSelectedTileRange.Height *= 8;
+            displayedSelectedTileRange.X *= TilePixelSize;
+            displayedSelectedTileRange.Y *= TilePixelSize;
+            displayedSelectedTileRange.Width *= TilePixelSize;
+            displayedSelectedTileRange.Height *= TilePixelSize;
             e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighSpeed;
             e.Graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
             e.Graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
@@ -763,7 +763,8 @@ namespace TilemapEditor
             DrawNormalSized(e.Graphics);
             // The background is filled before the magnification transform, so it covers the whole
             // control in device pixels.
-            e.Graphics.FillRectangle(new System.Drawing.Drawing2D.LinearGradientBrush(new Point(0, 0), new Point(0, gh), backgroundColorTop, backgroundColorBottom), new Rectangle(0, 0, gw, gh));
+            using (Brush backgroundBrush = new System.Drawing.Drawing2D.LinearGradientBrush(new Point(0, 0), new Point(0, gh), backgroundColorTop, backgroundColorBottom))
+                e.Graphics.FillRectangle(backgroundBrush, new Rectangle(0, 0, gw, gh));
             DrawAsMagnified(e.Graphics);
             if (baseTilemap == null)
                 return;
@@ -779,13 +780,15 @@ namespace TilemapEditor
                     // Filled before the map so the highlight shows through transparent tile
                     // pixels. The colour is the inverse of the gradient's average. With the
                     // default colours, the average (0,0,175) inverts to (255,255,80).
-                    e.Graphics.FillRectangle(new SolidBrush(InvertColor(AverageColors(backgroundColorBottom, backgroundColorTop))), (currentMouseTilePoint.X * baseTilemap.TilePixelSize) + p.X, (currentMouseTilePoint.Y * baseTilemap.TilePixelSize) + p.Y, baseTilemap.TilePixelSize, baseTilemap.TilePixelSize);
+                    using (Brush highlightBrush = new SolidBrush(InvertColor(AverageColors(backgroundColorBottom, backgroundColorTop))))
+                        e.Graphics.FillRectangle(highlightBrush, (currentMouseTilePoint.X * baseTilemap.TilePixelSize) + p.X, (currentMouseTilePoint.Y * baseTilemap.TilePixelSize) + p.Y, baseTilemap.TilePixelSize, baseTilemap.TilePixelSize);
                 }
                 // Undraw the item we're selecting if tiles are selected
                 e.Graphics.SetClip(opRectangle, System.Drawing.Drawing2D.CombineMode.Exclude);
-                if (baseTilemap != null)
+                Bitmap baseBitmap = baseTilemap.ToBitmap();
+                if (baseBitmap != null)
                 {
-                    e.Graphics.DrawImageUnscaled(baseTilemap.ToBitmap(), p);
+                    e.Graphics.DrawImageUnscaled(baseBitmap, p);
                 }
                 e.Graphics.ResetClip();
                 // Draw the map
@@ -803,10 +806,13 @@ namespace TilemapEditor
                 if (currentMouseTile != null)
                 {
                     // Invert this
-                    Bitmap invertable = InvertBitmap(currentMouseTile.GenerateBitmap());
+                    Bitmap generated = currentMouseTile.GenerateBitmap();
+                    Bitmap invertable = InvertBitmap(generated);
                     // The hovered tile is drawn again, inverted, above everything but the
                     // selection border.
                     e.Graphics.DrawImageUnscaled(invertable, (currentMouseTilePoint.X * baseTilemap.TilePixelSize) + p.X, (currentMouseTilePoint.Y * baseTilemap.TilePixelSize) + p.Y);
+                    invertable.Dispose();
+                    generated.Dispose();
                 }
                 e.Graphics.SetClip(new Rectangle(0, 0, (TileCountX * TilePixelSize) + p.X, (TileCountY * TilePixelSize) + p.Y));
                 /* Time to draw the selection box */
@@ -835,6 +841,8 @@ namespace TilemapEditor
                     e.Graphics.DrawLine(blackPen, (float)r2.X + 0.5F, (float)r2.Y, (float)r2.X + 0.5F, (float)r2.Y + (float)r2.Height);
                     e.Graphics.DrawLine(whitePen, (float)r2.X, (float)r2.Y + (float)r2.Height - 0.5F, (float)r2.X + (float)r2.Width, (float)r2.Y + (float)r2.Height - 0.5F);
                     e.Graphics.DrawLine(blackPen, (float)r2.X, (float)r2.Y + (float)r2.Height - 0.5F, (float)r2.X + (float)r2.Width, (float)r2.Y + (float)r2.Height - 0.5F);
+                    blackPen.Dispose();
+                    whitePen.Dispose();
                 }
                 if ((selectedTileStatus == SelectedTileStatus.Selected) || (selectedTileStatus == SelectedTileStatus.Moving))
                 {
@@ -865,11 +873,14 @@ namespace TilemapEditor
                     blackPen.DashOffset = -(int)(refreshTimer.Tag);
                     e.Graphics.DrawLine(whitePen, (float)r2.X, (float)r2.Y + (float)r2.Height - 0.5F, (float)r2.X + (float)r2.Width, (float)r2.Y + (float)r2.Height - 0.5F);
                     e.Graphics.DrawLine(blackPen, (float)r2.X, (float)r2.Y + (float)r2.Height - 0.5F, (float)r2.X + (float)r2.Width, (float)r2.Y + (float)r2.Height - 0.5F);
+                    blackPen.Dispose();
+                    whitePen.Dispose();
                 }
                 /* Done drawing */
                 e.Graphics.ResetClip();
-                // Without repetition, one pass draws the map once at the origin.
-                if (RepeatTilemap == false)
+                // Without repetition, or with no tiles to repeat, one pass draws the map once at the
+                // origin.
+                if ((RepeatTilemap == false) || (TileCountX == 0) || (TileCountY == 0))
                     break;
                 // With repetition, copies are laid out one map width apart, starting a new row
                 // when p.X reaches the control width.
@@ -1472,6 +1483,7 @@ namespace TilemapEditor
                 {
                     components.Dispose();
                 }
+                refreshTimer.Dispose();
             }
             base.Dispose(disposing);
         }
