@@ -248,6 +248,7 @@ namespace Tests
             map.SetToFullRefresh();
             Assert.Equal(30, map.ToBitmap().GetPixel(4, 4).R);
         }
+
         [Fact]
         public void PaintingEndsForAnEmptyMapAndLeavesOnlyTheSelectionOutOfTheBaseMap()
         {
