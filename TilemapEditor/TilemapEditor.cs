@@ -62,7 +62,7 @@ namespace TilemapEditor
         /// </summary>
         private Stack undoTileStack = new Stack();
         private Stack undoSelectionRangeStack = new Stack();
-        private bool repeatBackground = true;
+        private bool repeatTilemap = true;
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.ContextMenuStrip contextMenuStrip;
         private System.Windows.Forms.ToolStripMenuItem deleteToolStripMenuItem;
@@ -367,7 +367,7 @@ namespace TilemapEditor
             // are not lost.
             PlaceSelectedTiles(true);
             // A clone, so later changes to the caller's map do not reach the floating tiles.
-            selectedTilemap = (Tilemap)tilemap.Clone();
+            selectedTilemap = tilemap.Clone();
             selectedTileRange = new Rectangle(x, y, tilemap.TileCountX, tilemap.TileCountY);
             selectedTileStatus = SelectedTileStatus.Selected;
         }
@@ -696,8 +696,8 @@ namespace TilemapEditor
         [Description("Sets whether or not the tilemap should tile if it is too small to fit the control.")]
         public bool RepeatTilemap
         {
-            get { return repeatBackground; }
-            set { repeatBackground = value; }
+            get { return repeatTilemap; }
+            set { repeatTilemap = value; }
         }
         [Browsable(true)]
         [Description("Sets whether or not the tilemap should automatically set the optimum magnification if it is too small to fit the control.")]
@@ -726,7 +726,7 @@ namespace TilemapEditor
                 {
                     return;
                 }
-                baseTilemap.DefaultTile = value as Tile;
+                baseTilemap.DefaultTile = value;
             }
         }
 
@@ -748,7 +748,7 @@ namespace TilemapEditor
             setAutoMagnificationMagnification();
 
             Point p;
-            RectangleF displayedSelectedTileRange = (RectangleF)selectedTileRange;
+            RectangleF displayedSelectedTileRange = selectedTileRange;
             displayedSelectedTileRange.X *= TilePixelSize;
             displayedSelectedTileRange.Y *= TilePixelSize;
             displayedSelectedTileRange.Width *= TilePixelSize;
@@ -833,14 +833,14 @@ namespace TilemapEditor
                     whitePen.Alignment = System.Drawing.Drawing2D.PenAlignment.Inset;
                     // A solid white line is drawn under each dashed line, so the gaps between
                     // dashes stay visible on dark tiles.
-                    e.Graphics.DrawLine(whitePen, (float)r2.X, (float)r2.Y + 0.5F, (float)r2.X + (float)r2.Width, (float)r2.Y + 0.5F);
-                    e.Graphics.DrawLine(blackPen, (float)r2.X, (float)r2.Y + 0.5F, (float)r2.X + (float)r2.Width, (float)r2.Y + 0.5F);
-                    e.Graphics.DrawLine(whitePen, (float)r2.X + (float)r2.Width - 0.5F, (float)r2.Y, (float)r2.X + (float)r2.Width - 0.5F, (float)r2.Y + (float)r2.Height);
-                    e.Graphics.DrawLine(blackPen, (float)r2.X + (float)r2.Width - 0.5F, (float)r2.Y, (float)r2.X + (float)r2.Width - 0.5F, (float)r2.Y + (float)r2.Height);
-                    e.Graphics.DrawLine(whitePen, (float)r2.X + 0.5F, (float)r2.Y, (float)r2.X + 0.5F, (float)r2.Y + (float)r2.Height);
-                    e.Graphics.DrawLine(blackPen, (float)r2.X + 0.5F, (float)r2.Y, (float)r2.X + 0.5F, (float)r2.Y + (float)r2.Height);
-                    e.Graphics.DrawLine(whitePen, (float)r2.X, (float)r2.Y + (float)r2.Height - 0.5F, (float)r2.X + (float)r2.Width, (float)r2.Y + (float)r2.Height - 0.5F);
-                    e.Graphics.DrawLine(blackPen, (float)r2.X, (float)r2.Y + (float)r2.Height - 0.5F, (float)r2.X + (float)r2.Width, (float)r2.Y + (float)r2.Height - 0.5F);
+                    e.Graphics.DrawLine(whitePen, r2.X, r2.Y + 0.5F, r2.X + r2.Width, r2.Y + 0.5F);
+                    e.Graphics.DrawLine(blackPen, r2.X, r2.Y + 0.5F, r2.X + r2.Width, r2.Y + 0.5F);
+                    e.Graphics.DrawLine(whitePen, r2.X + r2.Width - 0.5F, r2.Y, r2.X + r2.Width - 0.5F, r2.Y + r2.Height);
+                    e.Graphics.DrawLine(blackPen, r2.X + r2.Width - 0.5F, r2.Y, r2.X + r2.Width - 0.5F, r2.Y + r2.Height);
+                    e.Graphics.DrawLine(whitePen, r2.X + 0.5F, r2.Y, r2.X + 0.5F, r2.Y + r2.Height);
+                    e.Graphics.DrawLine(blackPen, r2.X + 0.5F, r2.Y, r2.X + 0.5F, r2.Y + r2.Height);
+                    e.Graphics.DrawLine(whitePen, r2.X, r2.Y + r2.Height - 0.5F, r2.X + r2.Width, r2.Y + r2.Height - 0.5F);
+                    e.Graphics.DrawLine(blackPen, r2.X, r2.Y + r2.Height - 0.5F, r2.X + r2.Width, r2.Y + r2.Height - 0.5F);
                     blackPen.Dispose();
                     whitePen.Dispose();
                 }
@@ -854,26 +854,26 @@ namespace TilemapEditor
                     r2.X += p.X;
                     r2.Y += p.Y;
                     float[] dashValues = { 4, 4 };
-                    Pen blackPen = new Pen(Color.Blue);
+                    Pen bluePen = new Pen(Color.Blue);
                     Pen whitePen = new Pen(Color.White);
-                    blackPen.DashPattern = dashValues;
-                    blackPen.Alignment = System.Drawing.Drawing2D.PenAlignment.Inset;
+                    bluePen.DashPattern = dashValues;
+                    bluePen.Alignment = System.Drawing.Drawing2D.PenAlignment.Inset;
                     whitePen.Alignment = System.Drawing.Drawing2D.PenAlignment.Inset;
                     // The offset grows more negative with each timer tick, which shifts the dashes
                     // along the line.
-                    blackPen.DashOffset = -(int)(refreshTimer.Tag);
-                    e.Graphics.DrawLine(whitePen, (float)r2.X, (float)r2.Y + 0.5F, (float)r2.X + (float)r2.Width, (float)r2.Y + 0.5F);
-                    e.Graphics.DrawLine(blackPen, (float)r2.X, (float)r2.Y + 0.5F, (float)r2.X + (float)r2.Width, (float)r2.Y + 0.5F);
-                    blackPen.DashOffset = -(int)(refreshTimer.Tag);
-                    e.Graphics.DrawLine(whitePen, (float)r2.X + (float)r2.Width - 0.5F, (float)r2.Y, (float)r2.X + (float)r2.Width - 0.5F, (float)r2.Y + (float)r2.Height);
-                    e.Graphics.DrawLine(blackPen, (float)r2.X + (float)r2.Width - 0.5F, (float)r2.Y, (float)r2.X + (float)r2.Width - 0.5F, (float)r2.Y + (float)r2.Height);
-                    blackPen.DashOffset = -(int)(refreshTimer.Tag);
-                    e.Graphics.DrawLine(whitePen, (float)r2.X + 0.5F, (float)r2.Y, (float)r2.X + 0.5F, (float)r2.Y + (float)r2.Height);
-                    e.Graphics.DrawLine(blackPen, (float)r2.X + 0.5F, (float)r2.Y, (float)r2.X + 0.5F, (float)r2.Y + (float)r2.Height);
-                    blackPen.DashOffset = -(int)(refreshTimer.Tag);
-                    e.Graphics.DrawLine(whitePen, (float)r2.X, (float)r2.Y + (float)r2.Height - 0.5F, (float)r2.X + (float)r2.Width, (float)r2.Y + (float)r2.Height - 0.5F);
-                    e.Graphics.DrawLine(blackPen, (float)r2.X, (float)r2.Y + (float)r2.Height - 0.5F, (float)r2.X + (float)r2.Width, (float)r2.Y + (float)r2.Height - 0.5F);
-                    blackPen.Dispose();
+                    bluePen.DashOffset = -(int)(refreshTimer.Tag);
+                    e.Graphics.DrawLine(whitePen, r2.X, r2.Y + 0.5F, r2.X + r2.Width, r2.Y + 0.5F);
+                    e.Graphics.DrawLine(bluePen, r2.X, r2.Y + 0.5F, r2.X + r2.Width, r2.Y + 0.5F);
+                    bluePen.DashOffset = -(int)(refreshTimer.Tag);
+                    e.Graphics.DrawLine(whitePen, r2.X + r2.Width - 0.5F, r2.Y, r2.X + r2.Width - 0.5F, r2.Y + r2.Height);
+                    e.Graphics.DrawLine(bluePen, r2.X + r2.Width - 0.5F, r2.Y, r2.X + r2.Width - 0.5F, r2.Y + r2.Height);
+                    bluePen.DashOffset = -(int)(refreshTimer.Tag);
+                    e.Graphics.DrawLine(whitePen, r2.X + 0.5F, r2.Y, r2.X + 0.5F, r2.Y + r2.Height);
+                    e.Graphics.DrawLine(bluePen, r2.X + 0.5F, r2.Y, r2.X + 0.5F, r2.Y + r2.Height);
+                    bluePen.DashOffset = -(int)(refreshTimer.Tag);
+                    e.Graphics.DrawLine(whitePen, r2.X, r2.Y + r2.Height - 0.5F, r2.X + r2.Width, r2.Y + r2.Height - 0.5F);
+                    e.Graphics.DrawLine(bluePen, r2.X, r2.Y + r2.Height - 0.5F, r2.X + r2.Width, r2.Y + r2.Height - 0.5F);
+                    bluePen.Dispose();
                     whitePen.Dispose();
                 }
                 /* Done drawing */
@@ -1010,10 +1010,9 @@ namespace TilemapEditor
             }
             else if (e.Button == MouseButtons.Right)
             {
-                bool selectedAndClickedInSelectedTiles = (selectedAndClickedWithinSelectedTiles == true); // Make bool
                 if (CanModify)
                 {
-                    if (selectedAndClickedInSelectedTiles)
+                    if (selectedAndClickedWithinSelectedTiles)
                     {
                         OnSelectedTilesContextMenuShow(new EventArgs());
                         contextMenuStrip.Show(this, e.Location);
@@ -1344,9 +1343,7 @@ namespace TilemapEditor
             // The snapshot is the composite map, so floating tiles are saved as placed. The range
             // is pushed alongside it, and the two stacks must always be pushed and popped
             // together.
-            Tilemap c = new Tilemap();
-            c = this.CreateCompositeTilemap();
-            undoTileStack.Push(c);
+            undoTileStack.Push(this.CreateCompositeTilemap());
             undoSelectionRangeStack.Push(this.selectedTileRange);
         }
         /// <summary>
@@ -1402,8 +1399,8 @@ namespace TilemapEditor
                 int originalHeight = (TileCountY * TilePixelSize);
                 int newWidth = (Width);
                 int newHeight = (Height);
-                double magX = (double)newWidth / (double)originalWidth;
-                double magY = (double)newHeight / (double)originalHeight;
+                double magX = (double)newWidth / originalWidth;
+                double magY = (double)newHeight / originalHeight;
                 double xRatio = 1;
                 double yRatio = 1;
                 if (originalWidth == originalHeight)
@@ -1413,7 +1410,7 @@ namespace TilemapEditor
                 }
                 else if (originalWidth > originalHeight)
                 {
-                    yRatio = (double)originalHeight / (double)originalWidth;
+                    yRatio = (double)originalHeight / originalWidth;
                     xRatio = 1;
                 }
                 else
@@ -1422,7 +1419,7 @@ namespace TilemapEditor
                     // With the longer side normalized to 1, xRatio and yRatio are the map's aspect
                     // ratio. A 40 by 20 map of 16-pixel tiles is 640 by 320, giving xRatio 1 and
                     // yRatio 0.5.
-                    xRatio = (double)originalWidth / (double)originalHeight; // This is intentionally backwards!
+                    xRatio = (double)originalWidth / originalHeight; // This is intentionally backwards!
                 }
 
                 // Crammed - width is the determining factor, less space available than
