@@ -98,7 +98,7 @@ namespace VisualGraphicsSelector
 				}
 			}
 
-			// now raw lstrip .binaries
+			// Now the loose .bin files in ExGraphics
 			string rawGfxFolderLocation = Path.GetDirectoryName(rom.FilePath)+ "\\ExGraphics";
 			if (Directory.Exists(rawGfxFolderLocation))
 				foreach (string file in Directory.GetFiles(rawGfxFolderLocation))
@@ -308,8 +308,7 @@ namespace VisualGraphicsSelector
 			string result = string.Empty;
 			try
 			{
-				Assembly thisExe;
-				thisExe = System.Reflection.Assembly.GetExecutingAssembly();
+				Assembly thisExe = Assembly.GetExecutingAssembly();
 
 				string resourceName = filename;
 				foreach (string name in thisExe.GetManifestResourceNames())
